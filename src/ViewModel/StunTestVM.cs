@@ -45,7 +45,7 @@ namespace NetworkTestTool.ViewModel
 
                                 STUN.Client.STUN_Result result = STUN.Client.STUN_Client.Query(testAddress, 3478, testSocket);
                                 testTime = DateTime.Now - threadTime;
-                                if (result.NetType == STUN.Client.STUN_Client.STUN_NetType.UDP_Blocked)
+                                if (result.NetType == STUN.Client.STUN_NetType.UDP_Blocked)
                                 {
                                     AddTestResult(new NetworkResultsVM { Address = testAddress, IsAvailable = false, ProcessTime = testTime, ErrorMessage = "STUN Blocked/Dropped: " });
                                     addErrorMessage("STUN Blocked/Dropped: " + testAddress);
