@@ -23,7 +23,7 @@ namespace NetworkTestTool.ViewModel
         private string _status = "Pending";
         private Brush _statusColor = Brushes.Gray;
         /// <summary>
-        /// Never cleared, so messages from earlier runs remain in later reports.
+        /// Cleared with the results at the start of each run, so a report lists only the latest run.
         /// </summary>
         private List<string> errorMessages = new List<string>();
         #endregion
@@ -92,6 +92,7 @@ namespace NetworkTestTool.ViewModel
 
         protected void ClearTestResult()
         {
+            errorMessages.Clear();
             Application.Current.Dispatcher.BeginInvoke(new Action(() => { TestResults.Clear(); }));
         }
 

@@ -27,6 +27,7 @@ namespace NetworkTestTool.ViewModel
             IsVisible = false;
             Task testTask = Task.Factory.StartNew(() =>
             {
+                ClearTestResult();
                 Parallel.ForEach(TestURIs, (testAddress) =>
                 {
                     DateTime threadTime = DateTime.Now;

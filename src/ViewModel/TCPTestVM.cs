@@ -31,21 +31,32 @@ namespace NetworkTestTool.ViewModel
             //Task to test on background thread
             Task testTask = Task.Factory.StartNew(() =>
             {
+                ClearTestResult();
                 Parallel.ForEach(TestURIs, (testAddress) =>
                 {
 
                     DateTime threadTime = DateTime.Now;
                     TimeSpan testTime = TimeSpan.Zero;
-
-
-
-                    // Every resolved address of a host is tried; a DNS failure here is not caught
-                    // and escapes the parallel loop.
-                    foreach (IPAddress address in Dns.GetHostAddresses(testAddress))
+                    IPAddress[] addresses;
+                    try
                     {
-                        // Only IPv4 sockets are created, so an IPv6 address fails to connect and
-                        // is reported as a failure.
-                        using (Socket testSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+                        addresses = Dns.GetHostAddresses(testAddress);
+                    }
+                    catch (Exception ex)
+                    {
+                        // A failed lookup is recorded as a failure of that address.
+                        AddTestResult(new NetworkResultsVM { Address = testAddress, IsAvailable = false, ProcessTime = DateTime.Now - threadTime, ErrorMessage = ex.Message });
+                        addErrorMessage(ex.Message);
+                        IsVisible = true;
+                        Status = "Failed";
+                        return;
+                    }
+
+                    // Every resolved address of a host is tried.
+                    foreach (IPAddress address in addresses)
+                    {
+                        // The socket is made in the address's own family, IPv4 or IPv6.
+                        using (Socket testSocket = new Socket(address.AddressFamily, SocketType.Stream, ProtocolType.Tcp))
                         {
 
                             try

@@ -86,9 +86,8 @@ namespace NetworkTestTool.ViewModel
                     string keyOneOrTwo = item.InnerText.Split(new char[] { '{' })[1];
                     // Drops the trailing '}' so the key is the bare timestamp.
                     keyOneOrTwo = keyOneOrTwo.Substring(0, keyOneOrTwo.Length - 1);
-                    // Add throws on a duplicate timestamp, which ends loading of all later entries
-                    // through the catch.
-                    _historyNodes.Add(keyOneOrTwo, item.InnerText);
+                    // A later entry with the same timestamp takes the place of the earlier one.
+                    _historyNodes[keyOneOrTwo] = item.InnerText;
 
                 }
 
