@@ -5,11 +5,11 @@ namespace NetworkTestTool
 
 
     /// <summary>
-    /// Settings class that can also be written through data contract serialization.
+    /// The list of tests to run, written through data contract serialization.
     /// </summary>
     [DataContract]
     [System.Serializable]
-    public class TestListModel : System.Configuration.ApplicationSettingsBase
+    public class TestListModel
     {
         [DataMember]
         public List<NetworkTestModel> TestCandidates { get; set; }

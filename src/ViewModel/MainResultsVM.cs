@@ -251,16 +251,18 @@ namespace NetworkTestTool.ViewModel
         {
             //try to open doc for reading
             System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+            bool historyLoaded = false;
             try
             {
                 doc.Load("TestHistory.xml");
+                historyLoaded = true;
                 
                 //add doc to history results
                 System.Xml.XmlNode node = doc.CreateNode("element", "Logs", "Namespace");
                 node.InnerText = detailsIN;
-                // Appending a node that is already a child moves it to the end, so existing
-                // entries keep their order.
-                foreach (System.Xml.XmlNode item in doc.DocumentElement.ChildNodes)
+                // Appending a node that is already a child moves it to the end; going through a
+                // copy of the list, each entry is moved in turn, so existing entries keep their order.
+                foreach (System.Xml.XmlNode item in doc.DocumentElement.ChildNodes.Cast<System.Xml.XmlNode>().ToList())
                 {
                     doc.DocumentElement.AppendChild(item);
                 }
@@ -273,9 +275,9 @@ namespace NetworkTestTool.ViewModel
                 }
 
             }
-            catch
+            catch when (!historyLoaded)
             {
-                // if opening doc fails, create new doc
+                // if opening doc fails, create new doc; a later failure leaves the history file as it is
                 doc.LoadXml("<TestLogs></TestLogs>");
                 System.Xml.XmlNode node = doc.CreateNode("element", "Logs", "Namespace");
                 node.InnerText = detailsIN;

@@ -29,8 +29,9 @@ namespace NetworkTestTool.ViewModel
                     _selectedItem = value;
                     try
                     {
-                        // A key not found throws here and is shown as possibly corrupted data.
-                        Data = _historyNodes[_selectedItem.ToString()];
+                        // A key not found throws here and is shown as possibly corrupted data; a
+                        // cleared selection shows nothing.
+                        Data = _selectedItem == null ? "" : _historyNodes[_selectedItem.ToString()];
                     }
                     catch 
                     {
@@ -63,7 +64,7 @@ namespace NetworkTestTool.ViewModel
                 if (new List<string>(_historyNodes.Keys) != value)
                 {
                     new List<string>(_historyNodes.Keys);
-                    OnPropertyChanged("HistoryNodes");
+                    OnPropertyChanged("HistoryNodesTimes");
                 }
             }
         }
@@ -80,6 +81,11 @@ namespace NetworkTestTool.ViewModel
               
                 foreach (System.Xml.XmlNode item in doc.DocumentElement.ChildNodes)
                 {
+                    // An entry with no timestamp has no key and is left out.
+                    if (!item.InnerText.Contains("{"))
+                    {
+                        continue;
+                    }
                     // Takes the text after the first '{', which for a saved report is the
                     // timestamp plus the closing '}'; e.g. "All Tests Passed {1/2/2024 3:04:05
                     // PM}" gives "1/2/2024 3:04:05 PM}".
