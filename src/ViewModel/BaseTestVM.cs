@@ -82,7 +82,7 @@ namespace NetworkTestTool.ViewModel
 
         #endregion
 
-        #region Test Helper Funtions
+        #region Test Helper Functions
         protected void AddTestResult(NetworkResultsVM result)
         {
             // Also marks the group as failed-visible at once, before the queued add runs.

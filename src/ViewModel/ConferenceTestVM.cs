@@ -13,7 +13,7 @@ namespace NetworkTestTool.ViewModel
         public ConferenceTestVM(List<string> testAddresses) : base(testAddresses)
         {
             XMLStartTag = "ConferenceRequest";
-            XMlBodyTag = "VersionGet";
+            XMLBodyTag = "VersionGet";
             ASPPage = "ConferenceRequest.aspx";
             this.DisplayName = "Conference";
         }

@@ -12,7 +12,7 @@ namespace NetworkTestTool.ViewModel
     public class BaseCoreTestVM : BaseTestVM
     {
         protected string XMLStartTag = "";
-        protected string XMlBodyTag = "";
+        protected string XMLBodyTag = "";
         protected string ASPPage = "";
 
         public BaseCoreTestVM(List<string> testAddresses) : base(testAddresses) { }
@@ -38,7 +38,7 @@ namespace NetworkTestTool.ViewModel
                         // Subclasses set the three tag and page fields; empty values produce a
                         // malformed request.
                         data.Append($"<{XMLStartTag} Id=\"0001\" ClientToken=\"\">");
-                        data.Append($"<{XMlBodyTag} />");
+                        data.Append($"<{XMLBodyTag} />");
                         data.Append($"</{XMLStartTag} >");
 
                         // Only a thrown exception counts as failure; the response body is not
@@ -71,7 +71,7 @@ namespace NetworkTestTool.ViewModel
         public CoreTestVM(List<string> testAddresses) : base(testAddresses)
         {
             this.XMLStartTag = "CoreRequest";
-            this.XMlBodyTag = "TimeGet";
+            this.XMLBodyTag = "TimeGet";
             this.ASPPage = "CoreRequest.aspx";
             DisplayName = "Core";
         }

@@ -133,12 +133,12 @@ namespace NetworkTestTool.ViewModel
         }
 
         /// <summary>
-        /// anyFailed is really true only when no group showed a failure, so it gates the
-        /// congratulations message.
+        /// Waits for every group to finish, then congratulates the user if no group showed a
+        /// failure.
         /// </summary>
         private void testsPassed()
         {
-            bool anyFailed = true;
+            bool allPassed = true;
             // Polls every 2 seconds; each wait for an unfinished group recurses instead of
             // looping.
             System.Threading.Thread.Sleep(2000);
@@ -148,7 +148,7 @@ namespace NetworkTestTool.ViewModel
                 {
                     if (test.IsVisible)
                     {
-                        anyFailed = false;
+                        allPassed = false;
                     }
                 }
                 else
@@ -158,7 +158,7 @@ namespace NetworkTestTool.ViewModel
                 }
 
             }
-            if (anyFailed)
+            if (allPassed)
             {
                 MessageBox.Show("Congratulations! You have passed all the tests!");
             }
@@ -303,8 +303,8 @@ namespace NetworkTestTool.ViewModel
             {
                 return;
             }
-            testViewer xs = new testViewer();
-            xs.ShowDialog();
+            testViewer historyViewer = new testViewer();
+            historyViewer.ShowDialog();
         }
     }
 }

@@ -45,8 +45,8 @@ namespace NetworkTestTool.ViewModel
            // Rechecked before and after the modal dialog because a run inside it can create the
            // history file.
            testHistoryAvailable();
-            MainResults VR = new MainResults();
-            VR.ShowDialog();
+            MainResults mainResults = new MainResults();
+            mainResults.ShowDialog();
             testHistoryAvailable();
         }
 
@@ -66,8 +66,8 @@ namespace NetworkTestTool.ViewModel
                 System.Windows.MessageBox.Show("Sorry, no history has been generated yet");
                 return;
             }
-            testViewer xs = new testViewer();
-            xs.ShowDialog();
+            testViewer historyViewer = new testViewer();
+            historyViewer.ShowDialog();
         }
         /// <summary>
         /// Enables the history button only when the file parses as XML, not merely when it exists.

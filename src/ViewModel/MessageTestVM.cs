@@ -13,7 +13,7 @@ namespace NetworkTestTool.ViewModel
         public MessageTestVM(List<string> testAddresses) : base(testAddresses)
         {
             this.XMLStartTag = "MessageRequest";
-            this.XMlBodyTag = "VersionGet";
+            this.XMLBodyTag = "VersionGet";
             this.ASPPage = "MessageRequest.aspx";
             DisplayName = "Message";
         }

@@ -14,7 +14,7 @@ namespace NetworkTestTool.ViewModel
         {
 
             XMLStartTag = "StateNotifyRequest";
-            XMlBodyTag = "VersionGet";
+            XMLBodyTag = "VersionGet";
             ASPPage = "StateNotifyRequest.aspx";
 
             DisplayName = "StateNotify";

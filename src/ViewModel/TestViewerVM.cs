@@ -89,11 +89,11 @@ namespace NetworkTestTool.ViewModel
                     // Takes the text after the first '{', which for a saved report is the
                     // timestamp plus the closing '}'; e.g. "All Tests Passed {1/2/2024 3:04:05
                     // PM}" gives "1/2/2024 3:04:05 PM}".
-                    string keyOneOrTwo = item.InnerText.Split(new char[] { '{' })[1];
+                    string timestamp = item.InnerText.Split(new char[] { '{' })[1];
                     // Drops the trailing '}' so the key is the bare timestamp.
-                    keyOneOrTwo = keyOneOrTwo.Substring(0, keyOneOrTwo.Length - 1);
+                    timestamp = timestamp.Substring(0, timestamp.Length - 1);
                     // A later entry with the same timestamp takes the place of the earlier one.
-                    _historyNodes[keyOneOrTwo] = item.InnerText;
+                    _historyNodes[timestamp] = item.InnerText;
 
                 }
 
