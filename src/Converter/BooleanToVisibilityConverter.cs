@@ -10,7 +10,7 @@ namespace NetworkTestTool.Converter
     /// </summary>
     public class BooleanToVisibilityConverter : IValueConverter
     {       
-        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
            
         // Throws if the bound value is null or not a bool.
@@ -22,7 +22,7 @@ namespace NetworkTestTool.Converter
             }
         }
 
-        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // One-way only; a two-way binding throws here.
             throw new NotImplementedException();

@@ -19,19 +19,19 @@ namespace NetworkTestTool.ViewModel
     public class MainResultsVM : ViewModelBase
     {
         public ObservableCollection<BaseTestVM> Tests { get; set; } = new ObservableCollection<BaseTestVM>();
-        private System.Collections.Generic.List<string> coreNames = new System.Collections.Generic.List<string> { "CORE1.SERVICES.EXAMPLE", "CORE2.SERVICES.EXAMPLE" };
-        private System.Collections.Generic.List<string> messageNames = new System.Collections.Generic.List<string> { "MESSAGE1.SERVICES.EXAMPLE", "MESSAGE2.SERVICES.EXAMPLE" };
-        private System.Collections.Generic.List<string> statenotifyNames = new System.Collections.Generic.List<string> { "STATENOTIFY1.SERVICES.EXAMPLE", "STATENOTIFY2.SERVICES.EXAMPLE" };
-        private System.Collections.Generic.List<string> conferenceNames = new System.Collections.Generic.List<string> { "CONFERENCE1.SERVICES.EXAMPLE", "CONFERENCE2.SERVICES.EXAMPLE" };
-        private System.Collections.Generic.List<string> photoNames = new System.Collections.Generic.List<string> { "ioc.videophone.example", "ioc2.videophone.example" };
+        private List<string> coreNames = new List<string> { "CORE1.SERVICES.EXAMPLE", "CORE2.SERVICES.EXAMPLE" };
+        private List<string> messageNames = new List<string> { "MESSAGE1.SERVICES.EXAMPLE", "MESSAGE2.SERVICES.EXAMPLE" };
+        private List<string> statenotifyNames = new List<string> { "STATENOTIFY1.SERVICES.EXAMPLE", "STATENOTIFY2.SERVICES.EXAMPLE" };
+        private List<string> conferenceNames = new List<string> { "CONFERENCE1.SERVICES.EXAMPLE", "CONFERENCE2.SERVICES.EXAMPLE" };
+        private List<string> photoNames = new List<string> { "ioc.videophone.example", "ioc2.videophone.example" };
         /// <summary>
         /// Mixes host names and literal IPv4 addresses; both go through the same DNS lookup in the
         /// TCP test.
         /// </summary>
-        private System.Collections.Generic.List<string> usmNames = new System.Collections.Generic.List<string> { "s.registrar.example", "p.registrar.example", "203.0.113.61", "203.0.113.71", "203.0.113.21", "203.0.113.41", "203.0.113.62", "203.0.113.72", "203.0.113.22", "203.0.113.42" };
-        private System.Collections.Generic.List<string> updateNames = new System.Collections.Generic.List<string> { "update.videophone.example" } ;
-        private System.Collections.Generic.List<string> signMailNames = new System.Collections.Generic.List<string> { "message.services.example" } ;
-        private System.Collections.Generic.List<string> screenSavers = new System.Collections.Generic.List<string> { "download.relay.example" } ;
+        private List<string> usmNames = new List<string> { "s.registrar.example", "p.registrar.example", "203.0.113.61", "203.0.113.71", "203.0.113.21", "203.0.113.41", "203.0.113.62", "203.0.113.72", "203.0.113.22", "203.0.113.42" };
+        private List<string> updateNames = new List<string> { "update.videophone.example" } ;
+        private List<string> signMailNames = new List<string> { "message.services.example" } ;
+        private List<string> screenSavers = new List<string> { "download.relay.example" } ;
         private HashSet<string> turnServers = new HashSet<string>();
         private List<string> failedResults = new List<string>();
         private DateTime LastTest = DateTime.MinValue;
@@ -96,7 +96,7 @@ namespace NetworkTestTool.ViewModel
             // The relay test needs the full address list, so it waits here for the DNS polling to
             // end.
             GetTURNTask.Wait();
-            Application.Current.Dispatcher.Invoke(new Action(()=> { Tests.Add(new StunTestVM(turnServers.ToList<String>())); }));
+            Application.Current.Dispatcher.Invoke(new Action(()=> { Tests.Add(new StunTestVM(turnServers.ToList())); }));
             Application.Current.Dispatcher.Invoke(new Action(()=> { Tests.Add( new TCPTestVM(usmNames, 50060, "SIP Registrar")); }));
             Application.Current.Dispatcher.Invoke(new Action(()=> { Tests.Add( new TCPTestVM(updateNames, 80, "Firmware Update")); }));
             Application.Current.Dispatcher.Invoke(new Action(()=> { Tests.Add( new TCPTestVM(signMailNames, 80, "SignMail")); }));
@@ -173,12 +173,7 @@ namespace NetworkTestTool.ViewModel
         {
             //Initial Process: Report all failures
             failedResults.Clear();
-            // Inital error report
             string preFault = "";
-            System.Management.ManagementScope winManagementScore = new System.Management.ManagementScope(@"\\.\ROOT\StandardCimv2");
-            System.Management.ObjectQuery winMgmQuery = new System.Management.ObjectQuery("SELECT * FROM MSFT_NetAdapter");
-           
-            // End Inital report
             foreach (BaseTestVM result in Tests)
             {
                 if (result.TestComplete)

@@ -31,7 +31,7 @@ namespace NetworkTestTool.ViewModel
                     {
                         // A key not found throws here and is shown as possibly corrupted data; a
                         // cleared selection shows nothing.
-                        Data = _selectedItem == null ? "" : _historyNodes[_selectedItem.ToString()];
+                        Data = _selectedItem == null ? "" : _historyNodes[_selectedItem];
                     }
                     catch 
                     {
@@ -63,7 +63,6 @@ namespace NetworkTestTool.ViewModel
                 // always runs.
                 if (new List<string>(_historyNodes.Keys) != value)
                 {
-                    new List<string>(_historyNodes.Keys);
                     OnPropertyChanged("HistoryNodesTimes");
                 }
             }
