@@ -22,7 +22,7 @@ namespace NetworkTestTool.ViewModel
             StatusColor = System.Windows.Media.Brushes.Gray;
             TestComplete = false;
             IsVisible = false;
-            Task testTask = Task.Factory.StartNew(() => {
+            Task.Factory.StartNew(() => {
                 // Clearing is queued on the dispatcher, so it runs before results queued later by
                 // this run.
                 ClearTestResult();

@@ -25,7 +25,7 @@ namespace NetworkTestTool.ViewModel
             StatusColor = System.Windows.Media.Brushes.Gray;
             TestComplete = false;
             IsVisible = false;
-            Task testTask = Task.Factory.StartNew(() =>
+            Task.Factory.StartNew(() =>
             {
                 ClearTestResult();
                 Parallel.ForEach(TestURIs, (testAddress) =>

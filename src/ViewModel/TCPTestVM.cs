@@ -29,7 +29,7 @@ namespace NetworkTestTool.ViewModel
             TestComplete = false;
             IsVisible = false;
             //Task to test on background thread
-            Task testTask = Task.Factory.StartNew(() =>
+            Task.Factory.StartNew(() =>
             {
                 ClearTestResult();
                 Parallel.ForEach(TestURIs, (testAddress) =>
